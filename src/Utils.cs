@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
+using System.Buffers.Binary;
 
 namespace XNACommon
 {
@@ -50,7 +51,7 @@ namespace XNACommon
             return mbInitialised;
         }
 		/// <summary>
-		/// Sets the map size and reports that level loading is not available yet.
+		/// Loads a Mappy .FMP level: its size, block size and the tile index of each cell in each layer.
 		/// </summary>
 		/// <param name="lLevelName">The name of the level (without suffix).</param>
 		/// <param name="lnLayers">How many layers does the file have.</param>
@@ -58,20 +59,67 @@ namespace XNACommon
 		public void Load(string lLevelName, int lnLayers, int lnDataFields)
 		{	
 		    System.Console.WriteLine("MappyLoading loading level [" + lLevelName + "]");
-            mnMapX = 32;
-            mnMapY = 32;
-            mnTileX = 32;
-            mnTileY = 32;
-            throw new Exception("Please write me");
+            mFileStream = new BinaryReader(File.OpenRead(lLevelName + ".FMP"));
+            bool lbLittleEndian = true;
+            int lnMapType = 1;
+            int lnBlockStrSize = 1;
+
+            // "FORM", the length of the rest, "FMAP", then chunks of id, length and data
+            mFileStream.ReadBytes(4);
+            long lnEnd = BinaryPrimitives.ReadInt32BigEndian(mFileStream.ReadBytes(4)) + 8;
+            mFileStream.ReadBytes(4);
+            while (mFileStream.BaseStream.Position < lnEnd)
+            {
+                string lChunk = System.Text.Encoding.ASCII.GetString(mFileStream.ReadBytes(4));
+                int lnLength = BinaryPrimitives.ReadInt32BigEndian(mFileStream.ReadBytes(4));
+                long lnNextChunk = mFileStream.BaseStream.Position + lnLength;
+                if (lChunk == "MPHD")
+                {
+                    mFileStream.ReadBytes(2);
+                    lbLittleEndian = mFileStream.ReadByte() == 1;
+                    lnMapType = mFileStream.ReadByte();
+                    mnMapX = ReadShort(lbLittleEndian);
+                    mnMapY = ReadShort(lbLittleEndian);
+                    mFileStream.ReadBytes(4);
+                    mnTileX = ReadShort(lbLittleEndian);
+                    mnTileY = ReadShort(lbLittleEndian);
+                    ReadShort(lbLittleEndian);
+                    lnBlockStrSize = ReadShort(lbLittleEndian);
+                    maTile = new int[mnMapX, mnMapY, lnLayers, lnDataFields];
+                }
+                else if (lChunk == "BODY" || lChunk.StartsWith("LYR"))
+                {
+                    int lnLayer = lChunk == "BODY" ? 0 : lChunk[3] - '0';
+                    for (int y = 0; y < mnMapY && lnLayer < lnLayers; y++)
+                    {
+                        for (int x = 0; x < mnMapX; x++)
+                        {
+                            int lnValue = ReadShort(lbLittleEndian);
+                            // FMP 0.5 holds byte offsets into the block data; animation references are negative
+                            if (lnMapType == 0 && lnValue >= 0)
+                                lnValue /= lnBlockStrSize;
+                            SetTileIndex(x, y, lnLayer, lnValue);
+                        }
+                    }
+                }
+                mFileStream.BaseStream.Seek(lnNextChunk, SeekOrigin.Begin);
+            }
+            mFileStream.Close();
+            mbInitialised = true;
 		}
+
+        private int ReadShort(bool lbLittleEndian)
+        {
+            byte[] laBytes = mFileStream.ReadBytes(2);
+            return lbLittleEndian ? BinaryPrimitives.ReadInt16LittleEndian(laBytes) : BinaryPrimitives.ReadInt16BigEndian(laBytes);
+        }
 		
         public static decimal ByteArrayToDecimal(byte[] src)
         {
             using (MemoryStream ms = new MemoryStream(src))
             using (BinaryReader reader = new BinaryReader(ms))
             {
-
-                throw new Exception("WRite me");
+                return reader.ReadDecimal();
             }
         }
 

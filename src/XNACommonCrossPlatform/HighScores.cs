@@ -151,6 +151,7 @@ namespace XNACommon
             mPacketReader = new PacketReader();
 
             mScoreUpdateThread = new Thread(new ThreadStart(Update));
+            mScoreUpdateThread.IsBackground = true;
             mScoreUpdateThread.Start();
 
             // start with all callbacks set to null.
@@ -161,7 +162,7 @@ namespace XNACommon
             // Register an event handler to terminate thread when game exits.
             game.Exiting += (o, e) => 
             {
-                if (mScoreUpdateThread != null)  mScoreUpdateThread.Abort(); 
+                mScoreUpdateThread = null;
             };
         }
         /// <summary>
@@ -404,7 +405,7 @@ namespace XNACommon
         void Update()
         {
             mScoreUpdateThread.SetProcessorAffinity(3);
-            while (true)
+            while (mScoreUpdateThread != null)
             {
                 mUpdates++;
                 Thread.Sleep(30);
@@ -663,7 +664,7 @@ namespace XNACommon
                             entryadded = true;
                         }
                     }
-                    for (int i = mLocalScoreLists[tableIndex].mList.Count - 1; i > 0; i--)
+                    for (int i = mLocalScoreLists[tableIndex].mList.Count - 1; i >= 0; i--)
                     {
                         if (entryadded == false && mLocalScoreLists[tableIndex].mList[i].Score < lnscore)
                         {
@@ -754,7 +755,7 @@ namespace XNACommon
                 }
             }
 
-            return 0;
+            return mLocalScoreLists[tableIndex].mList.Count;
         }
 
 

@@ -64,7 +64,8 @@ namespace XNACommon
 
             maBasicMenuItems = new List<BasicMenuItem>();
 
-            throw new Exception("Please load and pass in a pixel object");
+            mOverlayTexture = new Texture2D(graphics, 1, 1);
+            mOverlayTexture.SetData(new Color[] { Color.White });
         }
 
         public void LoadContent()
@@ -139,7 +140,7 @@ namespace XNACommon
         {
             if (mTimeInactive <= 3)
             {
-                mSpriteBatch.Begin();
+                mSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 float fadeInRatio = (mTimeActive / 0.3f);
                 if (mTimeInactive > 0)

@@ -23,21 +23,22 @@ namespace XNACommon
             {
                 return;
             }
+            inited = true;
         }
 
         public static void debug()
         {
-
+            System.Console.WriteLine();
         }
 
         public static void debug(string output)
         {
-
+            System.Console.Write(output);
         }
 
         public static void Close()
         {
-
+            System.Console.Out.Flush();
         }
     }
 }

@@ -263,8 +263,15 @@ namespace XNACommon
         /// <param name="lModel">The model to centre.</param>
         public void CentreModel(Model lModel)
         {
-
-
+            Matrix[] laTransforms = new Matrix[lModel.Bones.Count];
+            lModel.CopyAbsoluteBoneTransformsTo(laTransforms);
+            BoundingSphere lSphere = new BoundingSphere();
+            foreach (ModelMesh lMesh in lModel.Meshes)
+            {
+                BoundingSphere lMeshSphere = lMesh.BoundingSphere.Transform(laTransforms[lMesh.ParentBone.Index]);
+                lSphere = lMesh == lModel.Meshes[0] ? lMeshSphere : BoundingSphere.CreateMerged(lSphere, lMeshSphere);
+            }
+            lModel.Root.Transform *= Matrix.CreateTranslation(-lSphere.Center);
         }
 
 

@@ -25,7 +25,10 @@ namespace XNACommon
 			{
 				if (mDisableParentMenuOnSelect)
 					mParentMenu.mEnabled = false;
-				mCallback();
+				if (mFadeBeforeCallback)
+					mParentMenu.FadeToBlack(mParentMenu.mFadeToBlackDuration, mCallback);
+				else
+					mCallback();
 			}
 		}
 

@@ -35,6 +35,7 @@ namespace XNACommon
                 maParticle[lnParticle].Init(lContent, lAspectRatio);
             }
             mRand = new Random();
+            maModels = new Model[V_NUM_MODELS];
         }
 
         public void Load()

@@ -724,12 +724,14 @@ namespace XNACommon
 			if (thread == null)
 			{
 				thread = new Thread(UpdateKickThread);
+				thread.IsBackground = true;
 
-				game.Exiting += new EventHandler<EventArgs>(delegate(object sender, EventArgs e)
+				game.Exiting += new EventHandler<ExitingEventArgs>(delegate(object sender, ExitingEventArgs e)
 				{
 					if (thread != null)
 					{
-						thread.Abort();
+						mbQuit = true;
+						ewh.Set();
 					}
 				});
 				thread.Start();
