@@ -208,9 +208,9 @@ namespace XNACommonExample
         private void UpdateParticles(GameTime gameTime, float lrStep)
         {
             Vector2 lCentre = new Vector2(640, 300);
-            Random lRand = new Random();
             if (Pressed(Buttons.BUTTON_A))
             {
+                Random lRand = new Random();
                 for (int i = 0; i < 40; i++)
                 {
                     Vector2 lMomentum = new Vector2((float)lRand.NextDouble() - 0.5f, (float)lRand.NextDouble() - 0.5f) * 600;
