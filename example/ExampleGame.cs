@@ -128,7 +128,6 @@ namespace XNACommonExample
         private void Quit()
         {
             Log("Quit");
-            XNALog.Close();
             Exit();
         }
 
@@ -272,6 +271,7 @@ namespace XNACommonExample
         {
             using (ExampleGame lGame = new ExampleGame())
                 lGame.Run();
+            XNALog.Close();
         }
     }
 }
