@@ -258,7 +258,7 @@ namespace XNACommon
         }
 
             /// <summary>
-        /// Intended to centre a model around the origin; does nothing yet.
+        /// Centres a model around the origin: moves its root bone by minus the centre of its meshes' merged bounding spheres.
         /// </summary>
         /// <param name="lModel">The model to centre.</param>
         public void CentreModel(Model lModel)
