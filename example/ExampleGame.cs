@@ -77,7 +77,6 @@ namespace XNACommonExample
             foreach (string lView in new string[] { "Off", "Graph", "Minimal", "Stacked" })
                 lProfiler.addString(lView);
             mMenu.AddItem(lProfiler);
-            mMenu.AddNewNumberSelectItem(lnValue => { mMenu.mActivePadIndex = (PlayerIndex)(lnValue - 1); Log("Controller " + lnValue); }, "Controller").addChoices(1, 4);
             mMenu.AddNewOnOffItem(lnValue => { mbRumble = lnValue == 0; Log("Rumble " + mbRumble); }, "Rumble");
             AddScreenButton("High scores", eScreen.HighScores);
             AddScreenButton("Level", eScreen.Level);
