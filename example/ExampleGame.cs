@@ -95,8 +95,6 @@ namespace XNACommonExample
             mLevel.Load(Path.Combine(AppContext.BaseDirectory, "Content", "level"), 2, 1);
             mLevelRenderer = new XNAMappyRenderer();
             mLevelRenderer.Init(mLevel, mSpriteBatch, Texture2D.FromFile(GraphicsDevice, Path.Combine(AppContext.BaseDirectory, "Content", "tiles.png")));
-            for (int lnLayer = 2; lnLayer < 8; lnLayer++)
-                mLevelRenderer.mbRenderThisLayer[lnLayer] = false;
 
             float lrAspect = GraphicsDevice.Viewport.AspectRatio;
             mParticles = new PG2DParticleSystem();

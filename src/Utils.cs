@@ -60,6 +60,8 @@ namespace XNACommon
 		{	
 		    System.Console.WriteLine("MappyLoading loading level [" + lLevelName + "]");
             mFileStream = new BinaryReader(File.OpenRead(lLevelName + ".FMP"));
+            // closes the file however the load ends, also when a truncated file throws
+            using BinaryReader lFile = mFileStream;
             bool lbLittleEndian = true;
             int lnMapType = 1;
             int lnBlockStrSize = 1;
@@ -144,6 +146,10 @@ namespace XNACommon
 		/// <param name="lnMapLevel">Map level.</param>
 		public int GetTileIndex( int x, int y, int lnMapLevel)
 		{
+            if (lnMapLevel >= maTile.GetLength(2))
+            {
+                return 0;
+            }
             if (x < 0)
             {
                 return 0;
@@ -178,19 +184,19 @@ namespace XNACommon
 		{
             if (x < 0)
             {
-                return 0;
+                return -1;
             }
             if (y < 0)
             {
-                return 0;
+                return -1;
             }
             if (x >= mnMapX)
             {
-                return 0;
+                return -1;
             }
             if (y >= mnMapY)
             {
-                return 0;
+                return -1;
             }
 			return maTile[x, y, lnMapLevel, (int)eFormatIndex.eTileIndex]-1;
 		}

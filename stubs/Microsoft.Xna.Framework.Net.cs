@@ -1,7 +1,8 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.Net (Xbox LIVE sessions), which MonoGame does not have.
 // Sessions live inside this one process and nothing is sent over a network: a created session is found by a later
-// BeginFind of the same type while it has open slots, each joined view has its own gamer, and SendData puts the
-// packet straight into the recipient's queue. It is thread-safe: HighScores calls it from its thread and from callbacks.
+// BeginFind of the same type while it has open slots, each joined view has its own gamer, SendData puts the
+// packet straight into the recipient's queue, and a disposed view leaves its session (the last to leave ends it).
+// It is thread-safe: HighScores calls it from its thread and from callbacks.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -111,7 +112,7 @@ namespace Microsoft.Xna.Framework.Net
         public List<LocalNetworkGamer> mGamers = new List<LocalNetworkGamer>();
     }
 
-    public class NetworkSession
+    public class NetworkSession : IDisposable
     {
         private static List<SessionState> maSessions = new List<SessionState>();
 
@@ -144,6 +145,17 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public void Update()
         {
+        }
+
+        public void Dispose()
+        {
+            lock (maSessions)
+                lock (mState.mGamers)
+                {
+                    mState.mGamers.Remove(mGamer);
+                    if (mState.mGamers.Count == 0)
+                        maSessions.Remove(mState);
+                }
         }
 
         public static IAsyncResult BeginFind(NetworkSessionType lType, int lnMaxLocalGamers, object lSearchProperties, AsyncCallback lCallback, object lState)

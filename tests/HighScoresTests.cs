@@ -77,6 +77,8 @@ namespace XNACommon.Tests
             Assert.Equal(100, lScores.GetScoreUntilNextPosition(400, 0));
             Assert.Equal(100, lScores.GetScoreUntilNextPosition(300, 0));
             Assert.Equal(100, lScores.GetScoreUntilNextPosition(200, 0));
+            Assert.Equal(50, lScores.GetScoreUntilNextPosition(450, 0));
+            Assert.Equal(50, lScores.GetScoreUntilNextPosition(350, 0));
             Assert.Equal(0, lScores.GetScoreUntilNextPosition(500, 0));
         }
 

@@ -10,13 +10,13 @@ namespace XNACommon.Tests
     public class MappyTests
     {
         /// <summary>
-        /// Writes a 3 by 2 level of 4 by 4 pixel blocks, as Mappy saves it, with the given cells in BODY and LYR1.
+        /// Writes a 3 (or lnWidth) by 2 level of 4 by 4 pixel blocks, as Mappy saves it, with the given cells in BODY and LYR1.
         /// </summary>
-        private static string WriteLevel(int lnMapType, bool lbLittleEndian, short[] laBody, short[] laLayer1)
+        private static string WriteLevel(int lnMapType, bool lbLittleEndian, short[] laBody, short[] laLayer1, short lnWidth = 3)
         {
             MemoryStream lChunks = new MemoryStream();
             byte[] laHeader = new byte[] { 1, 0, (byte)(lbLittleEndian ? 1 : 0), (byte)lnMapType }
-                .Concat(Shorts(lbLittleEndian, 3, 2, 0, 0, 4, 4, 32, 8, 99)).ToArray();
+                .Concat(Shorts(lbLittleEndian, lnWidth, 2, 0, 0, 4, 4, 32, 8, 99)).ToArray();
             Chunk(lChunks, "ATHR", new byte[] { 65, 0 });
             Chunk(lChunks, "MPHD", laHeader);
             Chunk(lChunks, "BODY", Shorts(lbLittleEndian, laBody));
@@ -85,8 +85,8 @@ namespace XNACommon.Tests
             File.Delete(lPath + ".FMP");
             Assert.Equal(0, lLoader.GetTileIndex(-1, 0, 0));
             Assert.Equal(0, lLoader.GetTileIndex(3, 0, 0));
-            Assert.Equal(0, lLoader.GetZeroBasedTileIndex(0, 2, 0));
-            Assert.Equal(0, lLoader.GetZeroBasedTileIndex(0, -1, 0));
+            Assert.Equal(-1, lLoader.GetZeroBasedTileIndex(0, 2, 0));
+            Assert.Equal(-1, lLoader.GetZeroBasedTileIndex(0, -1, 0));
 
             Assert.Throws<FileNotFoundException>(() => new XNAMappyLoader().Load(lPath, 2, 1));
         }
@@ -112,6 +112,8 @@ namespace XNACommon.Tests
             lDevice.SetRenderTarget(lTarget);
             lDevice.Clear(Color.Black);
             lRenderer.RenderColor(2, 0, 0, Color.White);
+            // every layer of the two that the level has, the rest left empty
+            lRenderer.RenderAll(2, 0);
             lDevice.SetRenderTarget(null);
             Color[] laPixels = new Color[12 * 8];
             lTarget.GetData(laPixels);
@@ -125,6 +127,39 @@ namespace XNACommon.Tests
             Assert.Equal(Color.Lime, laPixels[9]);
             Assert.Equal(Color.Black, laPixels[10]);
             Assert.Equal(Color.Black, laPixels[12 * 4]);
+        }
+
+        [Fact]
+        public void ScaledRendererSizesItsTilesAndFillsTheScreen()
+        {
+            GraphicsDevice lDevice = TestGame.Shared.GraphicsDevice;
+            SpriteBatch lSpriteBatch = new SpriteBatch(lDevice);
+            Texture2D lSheet = new Texture2D(lDevice, 4, 4);
+            lSheet.SetData(Enumerable.Repeat(Color.Red, 16).ToArray());
+            string lPath = WriteLevel(1, true, Enumerable.Repeat((short)1, 24).ToArray(), new short[24], 12);
+            XNAMappyLoader lLoader = new XNAMappyLoader();
+            lLoader.Load(lPath, 2, 1);
+            File.Delete(lPath + ".FMP");
+            XNAMappyRenderer lRenderer = new XNAMappyRenderer();
+            lRenderer.Init(lLoader, lSpriteBatch, lSheet);
+            lRenderer.ScreenWidth = 24;
+
+            RenderTarget2D lTarget = new RenderTarget2D(lDevice, 24, 8);
+            Color[] laPixels = new Color[24 * 8];
+            foreach (float lrScale in new[] { 0.5f, 2f })
+            {
+                lDevice.SetRenderTarget(lTarget);
+                lDevice.Clear(Color.Black);
+                lSpriteBatch.Begin(SpriteSortMode.Deferred, null, SamplerState.PointClamp);
+                lRenderer.Render(0, 0, 0, lrScale, lrScale);
+                lSpriteBatch.End();
+                lDevice.SetRenderTarget(null);
+                lTarget.GetData(laPixels);
+                // half size: twelve 2 by 2 tiles fill the top four rows; double size: three 8 by 8 tiles fill it all
+                int lnFilled = lrScale < 1 ? 24 * 4 : 24 * 8;
+                Assert.All(laPixels.Take(lnFilled), c => Assert.Equal(Color.Red, c));
+                Assert.All(laPixels.Skip(lnFilled), c => Assert.Equal(Color.Black, c));
+            }
         }
 
         [Fact]

@@ -48,8 +48,16 @@ namespace XNACommon.Tests
         {
             TestGame lGame = new TestGame();
             PG2DParticleSystem lSystem = new PG2DParticleSystem();
-            lSystem.InitWithThreading(lGame, 16f / 9, null, new SpriteBatch(TestGame.Shared.GraphicsDevice), 16, "Particles");
+            lSystem.InitWithThreading(lGame, 16f / 9, null, new SpriteBatch(TestGame.Shared.GraphicsDevice), 64, "Particles");
             AddBurst(lSystem, Dot());
+            // a render right after the signal waits for the update it started
+            for (int i = 0; i < 50; i++)
+            {
+                lSystem.AddParticle(Vector2.Zero, Vector2.One, Dot(), false, false, 1, 1, Vector4.One);
+                lSystem.UpdateAsync(0.05f);
+                lSystem.HoldUntilProcessingHasFinished();
+                Assert.True(lSystem.mLastParticle.mbHadUpdate);
+            }
             Assert.True(TestGame.WaitFor(() =>
             {
                 lSystem.UpdateAsync(0.05f);
@@ -94,6 +102,8 @@ namespace XNACommon.Tests
             lCamera.SetCameraTarget(new Vector3(0, 0, -50));
             lCamera.UpdateViewAndProjection();
             Assert.Equal(4, lCamera.mCurrCameraPos.X, 3);
+            // looking from (4,0,0) at (0,0,-2): the view direction crossed with up
+            Assert.Equal(new Vector3(2, 0, -4), lCamera.mCameraRight);
             lCamera.UpdateViewAndProjection();
             Assert.Equal(4 + 96 / 25f, lCamera.mCurrCameraPos.X, 3);
             Assert.Equal(-2 - 48 / 25f, lCamera.mCurrCameraTarget.Z, 3);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -15,6 +16,8 @@ namespace XNACommon.Tests
             lPerfMon.StartSubUpdate("Input", Color.Yellow);
             lPerfMon.StopSubUpdate("Input");
             Assert.Throws<Exception>(() => lPerfMon.StopSubUpdate("Input"));
+            SpriteFont lFont = new SpriteFont(new Texture2D(TestGame.Shared.GraphicsDevice, 1, 1), new List<Rectangle>(), new List<Rectangle>(), new List<char>(), 1, 0, new List<Vector3>(), null);
+            lPerfMon.RenderStacked(null, lFont);
 
             lPerfMon.StartSubUpdate("Input", Color.Yellow);
             Assert.Throws<Exception>(() => lPerfMon.StartSubUpdate("Input", Color.Yellow));

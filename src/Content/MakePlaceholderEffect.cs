@@ -1,4 +1,4 @@
-// Writes AdditiveSpriteShader.fx.xnb, the placeholder effect of PGParticleSystem: effects can't be compiled
+// Writes AdditiveSpriteShader.xnb, the placeholder effect of PGParticleSystem: effects can't be compiled
 // on Linux without Wine, so it wraps the OpenGL bytecode of MonoGame's own sprite effect in an .xnb.
 // Run from this folder: dotnet run MakePlaceholderEffect.cs
 #:package MonoGame.Framework.DesktopGL@3.8.3
@@ -25,4 +25,4 @@ lWriter.Write((int)lBytecode.Length);
 lWriter.Write(lBytecode.ToArray());
 lWriter.Seek(6, SeekOrigin.Begin);
 lWriter.Write((int)lFile.Length);
-File.WriteAllBytes("AdditiveSpriteShader.fx.xnb", lFile.ToArray());
+File.WriteAllBytes("AdditiveSpriteShader.xnb", lFile.ToArray());

@@ -107,7 +107,7 @@ namespace XNACommon
         public bool HighEndian
         {
             get { return mHighEndian; }
-            set { mHighEndian = false; }
+            set { mHighEndian = value; }
         }
         /// <summary>
         /// Timer callback
@@ -225,13 +225,18 @@ namespace XNACommon
                 // Convert the data to a stream and write it to the file.
                 XmlSerializer serializer = new XmlSerializer(typeof(List<HighScoreList>));
 
-                serializer.Serialize(stream, mLocalScoreLists);
+                try
+                {
+                    serializer.Serialize(stream, mLocalScoreLists);
+                }
+                finally
+                {
+                    // Close the file.
+                    stream.Close();
 
-                // Close the file.
-                stream.Close();
-
-                // Dispose the container, to commit changes.
-                container.Dispose();
+                    // Dispose the container, to commit changes.
+                    container.Dispose();
+                }
                 mDebugString = "High score save complete";
 
                 XNALog.debug(mDebugString + "\n");
@@ -272,7 +277,12 @@ namespace XNACommon
                     XmlSerializer serializer = new XmlSerializer(typeof(List<HighScoreList>));
                     try
                     {
-                        mLocalScoreLists = (List<HighScoreList>)serializer.Deserialize(stream);
+                        // the game thread reads the tables while this thread replaces them
+                        lock (mMutex)
+                        {
+                            mLocalScoreLists = (List<HighScoreList>)serializer.Deserialize(stream);
+                        }
+                        mDebugString = "High score load complete";
                     }
                     catch (Exception)
                     {
@@ -281,7 +291,6 @@ namespace XNACommon
 
                     // Close the file.
                     stream.Close();
-                    mDebugString = "High score load complete";
                     XNALog.debug(mDebugString + "\n");
                 }
                 else
@@ -295,9 +304,9 @@ namespace XNACommon
                 if (mPostLoadCallback != null)
                     mPostLoadCallback();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-     
+                mDebugString = "Failed to load?" + e.ToString();
             }
         }
 
@@ -306,6 +315,8 @@ namespace XNACommon
             mSessionSearchResult = null;
             mSessionCreateResult = null;
             mSessionJoinResult = null;
+            if (mNetworkSession != null)
+                mNetworkSession.Dispose();
             mNetworkSession = null;
         }
 
@@ -474,7 +485,10 @@ namespace XNACommon
                                         mIncomingScore = mPacketReader.ReadInt32();
                                         mIncomingTable = mPacketReader.ReadInt32();
                                         mDebugString = "Receiving highscore data from " + mIncomingSender.Gamertag;
-                                        AddHighScoreInternal(mIncomingName, mIncomingScore, mIncomingTable);
+                                        lock (mMutex)
+                                        {
+                                            AddHighScoreInternal(mIncomingName, mIncomingScore, mIncomingTable);
+                                        }
                                     }
                                 }
                             }
@@ -499,7 +513,10 @@ namespace XNACommon
 
                     foreach (var score in scores)
                     {
-                        AddHighScoreInternal(score.Score.Name, score.Score.Score, score.TableIndex);
+                        lock (mMutex)
+                        {
+                            AddHighScoreInternal(score.Score.Name, score.Score.Score, score.TableIndex);
+                        }
                     }
                 }
 
@@ -724,38 +741,47 @@ namespace XNACommon
 
         public HighScore getHighScore(int index, int tableIndex)
         {
-            if (tableIndex < mLocalScoreLists.Count && index < mLocalScoreLists[tableIndex].mList.Count)
+            lock (mMutex)
             {
-                return mLocalScoreLists[tableIndex].mList[index];
-            }
+                if (tableIndex < mLocalScoreLists.Count && index < mLocalScoreLists[tableIndex].mList.Count)
+                {
+                    return mLocalScoreLists[tableIndex].mList[index];
+                }
 
-            return null;
+                return null;
+            }
         }
 
         public int getNumHighScores(int tableIndex)
         {
-            if (tableIndex < mLocalScoreLists.Count)
+            lock (mMutex)
             {
-                return mLocalScoreLists[tableIndex].mList.Count;
-            }
+                if (tableIndex < mLocalScoreLists.Count)
+                {
+                    return mLocalScoreLists[tableIndex].mList.Count;
+                }
 
-            return 0;
+                return 0;
+            }
         }
 
         public int GetGlobalPosition(int lnScore, int tableIndex)
         {
-            if (mLocalScoreLists[tableIndex].mList.Count > 0)
+            lock (mMutex)
             {
-                for (int i=0; i<mLocalScoreLists[tableIndex].mList.Count; ++i)
+                if (mLocalScoreLists[tableIndex].mList.Count > 0)
                 {
-                    if (lnScore > mLocalScoreLists[tableIndex].mList[i].Score)
+                    for (int i=0; i<mLocalScoreLists[tableIndex].mList.Count; ++i)
                     {
-                        return i;
+                        if (lnScore > mLocalScoreLists[tableIndex].mList[i].Score)
+                        {
+                            return i;
+                        }
                     }
                 }
-            }
 
-            return mLocalScoreLists[tableIndex].mList.Count;
+                return mLocalScoreLists[tableIndex].mList.Count;
+            }
         }
 
 
@@ -767,14 +793,17 @@ namespace XNACommon
         /// <returns></returns>
         public int GetGlobalPosition(string name, int tableIndex)
         {
-            for (int i = 0; i < mLocalScoreLists[tableIndex].mList.Count; ++i)
+            lock (mMutex)
             {
-                if (name == mLocalScoreLists[tableIndex].mList[i].Name)
+                for (int i = 0; i < mLocalScoreLists[tableIndex].mList.Count; ++i)
                 {
-                    return i;
+                    if (name == mLocalScoreLists[tableIndex].mList[i].Name)
+                    {
+                        return i;
+                    }
                 }
+                return -1;
             }
-            return -1;
         }
 
         /// <summary>
@@ -785,21 +814,24 @@ namespace XNACommon
         /// table index.</param>
         public int GetScoreUntilNextPosition(int lnScore, int tableIndex)
         {
-            int name_i = GetGlobalPosition(lnScore, tableIndex);
-            //Find the next distinctive highest score...
-            if (name_i > 0)
+            lock (mMutex)
             {
-                int score_i = name_i - 2;
-                while (score_i > 0 && getHighScore(score_i, tableIndex).Score == lnScore)
-                    score_i--;
-
-                if (score_i >= 0)
+                int name_i = GetGlobalPosition(lnScore, tableIndex);
+                //Find the next distinctive highest score...
+                if (name_i > 0)
                 {
-                    int score_next = getHighScore(score_i, tableIndex).Score;
-                    return score_next - lnScore;
+                    int score_i = name_i - 1;
+                    while (score_i > 0 && getHighScore(score_i, tableIndex).Score == lnScore)
+                        score_i--;
+
+                    if (score_i >= 0)
+                    {
+                        int score_next = getHighScore(score_i, tableIndex).Score;
+                        return score_next - lnScore;
+                    }
                 }
+                return 0;
             }
-            return 0;
         }
     }
 }

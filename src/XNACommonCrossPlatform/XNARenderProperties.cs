@@ -147,7 +147,7 @@ namespace XNACommon
             incVec = (mCurrCameraTarget - mTargCameraTarget) / mrTrackRate;
             mCurrCameraTarget -= incVec;
 
-            mCameraRight = Vector3.Cross(mCurrCameraPos, mCurrCameraTarget);
+            mCameraRight = Vector3.Cross(mCurrCameraTarget - mCurrCameraPos, mUpVector);
 
             
             //Update projection matrix

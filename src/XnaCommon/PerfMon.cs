@@ -94,7 +94,7 @@ namespace XNACommon
                 return;
             }
 
-            ProfileItem lItem = mUpdateItems[lName];
+            ProfileItem lItem = mUpdateItems.ContainsKey(lName) ? mUpdateItems[lName] : null;
            
             
             if (lItem == null)
@@ -138,7 +138,7 @@ namespace XNACommon
                    
             //Record our previous time
             float rVal = ((float)(lItem.mStopWatch.ElapsedTicks / 100f) / (float)(Stopwatch.Frequency / 100f));
-            lItem.mrPreviousTimes[NumUpdates % mnNumSamples] = (rVal * 60 + lItem.mrPreviousTime) / 2;
+            lItem.mrPreviousTimes[NumUpdates % mnNumSamples] = (rVal * 60 + lItem.mrPreviousTime * 60) / 2;
             lItem.mrPreviousTime = rVal;
 
             
@@ -162,7 +162,7 @@ namespace XNACommon
                 return;
             }
 
-            ProfileItem lItem = mRenderItems[lName];
+            ProfileItem lItem = mRenderItems.ContainsKey(lName) ? mRenderItems[lName] : null;
 
 
             if (lItem == null)
@@ -459,7 +459,7 @@ namespace XNACommon
             {
                 int nActualSlot = i;
                 nActualSlot += NumUpdates % mnNumSamples;
-                nActualSlot %= 1280;
+                nActualSlot %= mnNumSamples;
 
                 rY = 0;
                 lRect.X = i;

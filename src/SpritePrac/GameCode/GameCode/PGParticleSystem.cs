@@ -40,7 +40,7 @@ namespace XNACommon
 
         public void Load()
         {   
-            SpriteBatchEffect = mContent.Load<Effect>("AdditiveSpriteShader.fx");
+            SpriteBatchEffect = mContent.Load<Effect>("AdditiveSpriteShader");
 
             maModels[0] = mContent.Load<Model>("laser_orb");
         }
@@ -56,8 +56,8 @@ namespace XNACommon
             // Create new particles 
             if (mRand.Next(10) < 2)
             {
-                lRandPos = new Vector3((float)mRand.Next(-1, 1), (float)mRand.Next(1, 2), (float)mRand.Next(-1, 1));
-                lRandMomentum = new Vector3((float)mRand.Next(-15, 15), (float)mRand.Next(11, 14), (float)mRand.Next(-15, 15));
+                lRandPos = new Vector3((float)mRand.Next(-1, 2), (float)mRand.Next(1, 3), (float)mRand.Next(-1, 2));
+                lRandMomentum = new Vector3((float)mRand.Next(-15, 16), (float)mRand.Next(11, 15), (float)mRand.Next(-15, 16));
                 int lnFreeSlot = GetFreeParticleSlot();
                 maParticle[lnFreeSlot].Activate(lRandPos, lRandMomentum, true, true, 10.0f, maModels[0]);
                 maParticle[lnFreeSlot].mbBounceOffZeroY = true;

@@ -125,13 +125,13 @@ namespace XNACommon
 
             int lnEndY;
             if (mScreenHeight > 0)
-                lnEndY = System.Math.Min(lnStartY + mScreenHeight / mLoader.GetTileY() + 3, mLoader.GetMapY());
+                lnEndY = System.Math.Min(lnStartY + mScreenHeight / (int)(mLoader.GetTileY()*lrYScale) + 3, mLoader.GetMapY());
             else
                 lnEndY = mLoader.GetMapY();
 
             int lnEndX;
             if (mScreenWidth > 0)
-                lnEndX = System.Math.Min((lnStartX + mScreenWidth / mLoader.GetTileX() + 3), mLoader.GetMapX());
+                lnEndX = System.Math.Min((lnStartX + mScreenWidth / (int)(mLoader.GetTileX()*lrXScale) + 3), mLoader.GetMapX());
             else
                 lnEndX = mLoader.GetMapX();
 
@@ -155,7 +155,7 @@ namespace XNACommon
                         if (lPosition.X < -lnMapX*lrXScale || lPosition.Y < -lnMapY*lrYScale || lPosition.X > 1280 + lnMapX*lrXScale || lPosition.Y > 720 + lnMapY*lrYScale)
                             continue;
 
-                        mSpriteBatch.Draw(mTexture, lPosition, mCoord.GetSprite(lnTile), Color.White);
+                        mSpriteBatch.Draw(mTexture, lPosition, mCoord.GetSprite(lnTile), Color.White, 0f, Vector2.Zero, new Vector2(lrXScale, lrYScale), SpriteEffects.None, 0f);
                     }
                 }
             }

@@ -142,13 +142,13 @@ namespace XNACommon
 			{
 				//Account for errors, but we MUST pause any updates immediately first!
 
-				mFreeParticles.Clear();
-
-
 				if (mbUpdateIsProcessing)
 				{
 					while (mbUpdateIsProcessing) { };
 				}
+
+				mFreeParticles.Clear();
+
 				for (int i = 0; i < V_NUM_PARTICLES; i++)
 				{
 					if (!maParticle[i].mbActive)
@@ -248,9 +248,13 @@ namespace XNACommon
 
 					if (!maParticle[i].mbActive)
 					{
-						if (mFreeParticles.Count < V_NUM_PARTICLES)
+						// the game thread takes free particles while the update thread gives them back
+						lock (mFreeParticles)
 						{
-							mFreeParticles.Enqueue(maParticle[i]);
+							if (mFreeParticles.Count < V_NUM_PARTICLES)
+							{
+								mFreeParticles.Enqueue(maParticle[i]);
+							}
 						}
 					}
 					else //If it isn't active after the update, don't want it to render either
@@ -299,17 +303,20 @@ namespace XNACommon
 
 		public int GetFreeParticleSlot()
 		{
-			if (mFreeParticles.Count > 0)
+			lock (mFreeParticles)
 			{
-				PG2DParticle lFreeParticle = mFreeParticles.Dequeue();
-				if (lFreeParticle == null)
+				if (mFreeParticles.Count > 0)
 				{
-					return 0;
-				}
+					PG2DParticle lFreeParticle = mFreeParticles.Dequeue();
+					if (lFreeParticle == null)
+					{
+						return 0;
+					}
 
-				mLastParticle = maParticle[lFreeParticle.mArrayIndex];
-				mnActiveParticles++;
-				return lFreeParticle.mArrayIndex;
+					mLastParticle = maParticle[lFreeParticle.mArrayIndex];
+					mnActiveParticles++;
+					return lFreeParticle.mArrayIndex;
+				}
 			}
 			return 0;
 		}
@@ -764,6 +771,9 @@ namespace XNACommon
 
 			if (mnActiveParticles > 0)
 			{
+				// processing from here on, so that a Render straight after this waits for the update
+				// (not once the game has exited, as the update thread has ended then)
+				mbUpdateIsProcessing = !mbQuit;
 				ewh.Set();
 			}
 		}
@@ -788,9 +798,9 @@ namespace XNACommon
 				mbUpdateIsProcessing = true;
 				// update for one frame
 				Update(mrThreadedUpdateTime, mCamPos);
-				mbUpdateIsProcessing = false;
-				// mark that we have completed the frame
+				// mark that we have completed the frame, before the next UpdateAsync can signal again
 				ewh.Reset();
+				mbUpdateIsProcessing = false;
 			}
 			while (!mbQuit);
 
