@@ -49,11 +49,12 @@ namespace XNACommon.Tests
             TestGame lGame = new TestGame();
             PG2DParticleSystem lSystem = new PG2DParticleSystem();
             lSystem.InitWithThreading(lGame, 16f / 9, null, new SpriteBatch(TestGame.Shared.GraphicsDevice), 64, "Particles");
-            AddBurst(lSystem, Dot());
+            Texture2D lDot = Dot();
+            AddBurst(lSystem, lDot);
             // a render right after the signal waits for the update it started
             for (int i = 0; i < 50; i++)
             {
-                lSystem.AddParticle(Vector2.Zero, Vector2.One, Dot(), false, false, 1, 1, Vector4.One);
+                lSystem.AddParticle(Vector2.Zero, Vector2.One, lDot, false, false, 1, 1, Vector4.One);
                 lSystem.UpdateAsync(0.05f);
                 lSystem.HoldUntilProcessingHasFinished();
                 Assert.True(lSystem.mLastParticle.mbHadUpdate);

@@ -277,10 +277,11 @@ namespace XNACommon
                     XmlSerializer serializer = new XmlSerializer(typeof(List<HighScoreList>));
                     try
                     {
+                        List<HighScoreList> lLoaded = (List<HighScoreList>)serializer.Deserialize(stream);
                         // the game thread reads the tables while this thread replaces them
                         lock (mMutex)
                         {
-                            mLocalScoreLists = (List<HighScoreList>)serializer.Deserialize(stream);
+                            mLocalScoreLists = lLoaded;
                         }
                         mDebugString = "High score load complete";
                     }
