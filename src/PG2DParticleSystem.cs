@@ -178,8 +178,8 @@ namespace XNACommon
 
 		public int getNumUsedParticles()
 		{
-			int lrCrashTest = V_NUM_PARTICLES - mFreeParticles.Count;
-			if (lrCrashTest < -1)
+			int lnCrashTest = V_NUM_PARTICLES - mFreeParticles.Count;
+			if (lnCrashTest < -1)
 			{
 				Console.Write("!");
 			}

@@ -56,8 +56,8 @@ namespace XNACommon
             mTexture = lTexture;
             if (lLoader.IsInitialised())
             {
-                for (int lnString = 0; lnString < 8; lnString++)
-                    mbRenderThisLayer[lnString] = true;
+                for (int lnLayer = 0; lnLayer < 8; lnLayer++)
+                    mbRenderThisLayer[lnLayer] = true;
                 mLoader = lLoader;
             }
             else
@@ -90,8 +90,8 @@ namespace XNACommon
             else
                 lnEndX = mLoader.GetMapX();
 
-            int lnMapX = mLoader.GetTileX();
-            int lnMapY = mLoader.GetTileY();
+            int lnTileX = mLoader.GetTileX();
+            int lnTileY = mLoader.GetTileY();
 
             for (int y = lnStartY; y < lnEndY; y++)
             {
@@ -101,8 +101,8 @@ namespace XNACommon
                     if (lnTile != 0)
                     {
                         lnTile--;
-                        Vector2 lPosition = new Vector2((x * lnMapX-lScrollX), (y * lnMapY-lScrollY));
-                        if (lPosition.X < -lnMapX || lPosition.Y < -lnMapY || lPosition.X > 1280+lnMapX || lPosition.Y > 960+lnMapY)
+                        Vector2 lPosition = new Vector2((x * lnTileX-lScrollX), (y * lnTileY-lScrollY));
+                        if (lPosition.X < -lnTileX || lPosition.Y < -lnTileY || lPosition.X > 1280+lnTileX || lPosition.Y > 960+lnTileY)
                             continue;
 
                         mSpriteBatch.Draw(mTexture, lPosition, mCoord.GetSprite(lnTile), lcColor);
@@ -135,8 +135,8 @@ namespace XNACommon
             else
                 lnEndX = mLoader.GetMapX();
 
-            int lnMapX = mLoader.GetTileX();
-            int lnMapY = mLoader.GetTileY();
+            int lnTileX = mLoader.GetTileX();
+            int lnTileY = mLoader.GetTileY();
 
             for (int y = lnStartY; y < lnEndY; y++)
             {
@@ -146,13 +146,13 @@ namespace XNACommon
                     if (lnTile != 0)
                     {
                         lnTile--;
-                        Vector2 lPosition = new Vector2((float)x * lnMapX, (float)y * lnMapY);
+                        Vector2 lPosition = new Vector2((float)x * lnTileX, (float)y * lnTileY);
                         lPosition.X *= lrXScale;
                         lPosition.Y *= lrYScale;
                         lPosition.X -= lScrollX;
                         lPosition.Y -= lScrollY;
 
-                        if (lPosition.X < -lnMapX*lrXScale || lPosition.Y < -lnMapY*lrYScale || lPosition.X > 1280 + lnMapX*lrXScale || lPosition.Y > 720 + lnMapY*lrYScale)
+                        if (lPosition.X < -lnTileX*lrXScale || lPosition.Y < -lnTileY*lrYScale || lPosition.X > 1280 + lnTileX*lrXScale || lPosition.Y > 720 + lnTileY*lrYScale)
                             continue;
 
                         mSpriteBatch.Draw(mTexture, lPosition, mCoord.GetSprite(lnTile), Color.White, 0f, Vector2.Zero, new Vector2(lrXScale, lrYScale), SpriteEffects.None, 0f);
