@@ -341,7 +341,7 @@ namespace XNACommon
                         mNumSearchAttempts = 0;
                         mSessionCreateResult = NetworkSession.BeginCreate(mSessionType,
                         1,
-                        1 | 2 | 4 | 8 | 16,
+                        31,
                         new AsyncCallback(createCompleteResult),
                         mSessionCreateObject);
                         mDebugString = "Session search complete - no sessions found after " + mNumSearchAttempts + " attempts! Creating a new session...";

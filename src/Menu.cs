@@ -215,11 +215,11 @@ namespace XNACommon
                 int xPos = mXOffset + mScreenWidth / 2;
                 int yPos = mYOffset + mScreenHeight / 2 - (maBasicMenuItems.Count / 2 * mItemSpacing);
 
-                mTitlePosition = new Vector2((float)xPos, (float)yPos - 70);
+                mTitlePosition = new Vector2(xPos, yPos - 70);
 
                 foreach (BasicMenuItem item in maBasicMenuItems)
                 {
-                    item.setPosition(new Vector2((float)xPos, (float)yPos));
+                    item.setPosition(new Vector2(xPos, yPos));
                     yPos += mItemSpacing;
                 }
             }
@@ -228,12 +228,12 @@ namespace XNACommon
                 int xPos = mScreenWidth / 2 - (maBasicMenuItems.Count / 2 * mItemSpacing);
                 int yPos = mYOffset + mScreenHeight - mScreenHeight / 6;
 
-                mTitlePosition = new Vector2((float)xPos, (float)yPos - 70);
+                mTitlePosition = new Vector2(xPos, yPos - 70);
 
                 foreach (BasicMenuItem item in maBasicMenuItems)
                 {
                     xPos += (item.mTitle.Length / 2) * mItemSpacing;
-                    item.setPosition(new Vector2((float) xPos, (float) yPos));
+                    item.setPosition(new Vector2(xPos, yPos));
                     xPos += (item.mTitle.Length/2) * mItemSpacing;
                 }
             }

@@ -48,8 +48,7 @@ namespace XNACommon
             {
                 for (int ta = 0; ta < horsize; ta++)
                 {
-                    ref Rectangle s = ref spritebank[(tb * horsize) + ta];
-                    s = new Rectangle(ta * SpriteX, tb * SpriteY, SpriteX, SpriteY);
+                    spritebank[(tb * horsize) + ta] = new Rectangle(ta * SpriteX, tb * SpriteY, SpriteX, SpriteY);
                 }
             }
         }
@@ -66,8 +65,7 @@ namespace XNACommon
             {
                 for (int ta = 0; ta < horsize; ta++)
                 {
-                    ref Rectangle s = ref spritebank[(tb * horsize) + ta];
-                    s = new Rectangle(ta * SpriteX, tb * SpriteY, SpriteX, SpriteY);
+                    spritebank[(tb * horsize) + ta] = new Rectangle(ta * SpriteX, tb * SpriteY, SpriteX, SpriteY);
                 }
             }
         }

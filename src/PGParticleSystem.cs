@@ -56,8 +56,8 @@ namespace XNACommon
             // Create new particles 
             if (mRand.Next(10) < 2)
             {
-                lRandPos = new Vector3((float)mRand.Next(-1, 2), (float)mRand.Next(1, 3), (float)mRand.Next(-1, 2));
-                lRandMomentum = new Vector3((float)mRand.Next(-15, 16), (float)mRand.Next(11, 15), (float)mRand.Next(-15, 16));
+                lRandPos = new Vector3(mRand.Next(-1, 2), mRand.Next(1, 3), mRand.Next(-1, 2));
+                lRandMomentum = new Vector3(mRand.Next(-15, 16), mRand.Next(11, 15), mRand.Next(-15, 16));
                 int lnFreeSlot = GetFreeParticleSlot();
                 maParticle[lnFreeSlot].Activate(lRandPos, lRandMomentum, true, true, 10.0f, maModels[0]);
                 maParticle[lnFreeSlot].mbBounceOffZeroY = true;

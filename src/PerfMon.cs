@@ -131,13 +131,12 @@ namespace XNACommon
             if (lItem == null)
             {
                 Console.WriteLine("Added new update profile item " + lName);
-                ProfileItem lItem2 = new ProfileItem(mnNumSamples, lName, lColor);
-                mUpdateItems.Add(lName, lItem2);
-                lItem = lItem2;
+                lItem = new ProfileItem(mnNumSamples, lName, lColor);
+                mUpdateItems.Add(lName, lItem);
             }
                    
             //Record our previous time
-            float rVal = ((float)(lItem.mStopWatch.ElapsedTicks / 100f) / (float)(Stopwatch.Frequency / 100f));
+            float rVal = lItem.mStopWatch.ElapsedTicks / 100f / (Stopwatch.Frequency / 100f);
             lItem.mrPreviousTimes[NumUpdates % mnNumSamples] = (rVal * 60 + lItem.mrPreviousTime * 60) / 2;
             lItem.mrPreviousTime = rVal;
 
@@ -199,14 +198,13 @@ namespace XNACommon
             if (lItem == null)
             {
                 Console.WriteLine("Added new Render profile item " + lName);
-                ProfileItem lItem2 = new ProfileItem(mnNumSamples, lName, lColor);
-                mRenderItems.Add(lName, lItem2);
-                lItem = lItem2;
+                lItem = new ProfileItem(mnNumSamples, lName, lColor);
+                mRenderItems.Add(lName, lItem);
             }
 
 
             //Record our previous time
-            float rVal = ((float)(lItem.mStopWatch.ElapsedTicks / 100f) / (float)(Stopwatch.Frequency / 100f));
+            float rVal = lItem.mStopWatch.ElapsedTicks / 100f / (Stopwatch.Frequency / 100f);
             lItem.mrPreviousTimes[NumUpdates % mnNumSamples] = rVal * 60;
             lItem.mrPreviousTime = rVal;
 
@@ -235,7 +233,7 @@ namespace XNACommon
 
             NumUpdates++;
 
-            float rVal = ((float)(mTotalUpdateTime.ElapsedTicks / 100f) / (float)(Stopwatch.Frequency / 100f));
+            float rVal = mTotalUpdateTime.ElapsedTicks / 100f / (Stopwatch.Frequency / 100f);
             rVal -= mrLastPhysicsTime;
             
             Dictionary<string, ProfileItem>.ValueCollection vals = mUpdateItems.Values;
@@ -270,7 +268,7 @@ namespace XNACommon
 
             
 
-            float rVal = ((float)(mTotalRenderTime.ElapsedTicks / 100f) / (float)(Stopwatch.Frequency / 100f));
+            float rVal = mTotalRenderTime.ElapsedTicks / 100f / (Stopwatch.Frequency / 100f);
             Dictionary<string, ProfileItem>.ValueCollection vals = mRenderItems.Values;
             foreach (ProfileItem i in vals)
             {
@@ -303,7 +301,7 @@ namespace XNACommon
 
             
 
-            float rVal = ((float)(mTotalPhysicsTime.ElapsedTicks / 100f) / (float)(Stopwatch.Frequency / 100f));
+            float rVal = mTotalPhysicsTime.ElapsedTicks / 100f / (Stopwatch.Frequency / 100f);
             mrLastPhysicsTime += (rVal - mrLastPhysicsTime) / 2;
 
             mrPreviousPhysicsTimes[(NumUpdates) % mnNumSamples] = mrLastPhysicsTime * 60;
@@ -486,7 +484,7 @@ namespace XNACommon
                         }
                         else
                         {
-                            p.mrAverageY += rY - rHeight / 1;
+                            p.mrAverageY += rY - rHeight;
                         }
 
 
@@ -526,7 +524,7 @@ namespace XNACommon
                         }
                         else
                         {
-                            p.mrAverageY += rY - rHeight / 1;
+                            p.mrAverageY += rY - rHeight;
                         }
 
 

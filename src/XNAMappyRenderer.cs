@@ -146,7 +146,7 @@ namespace XNACommon
                     if (lnTile != 0)
                     {
                         lnTile--;
-                        Vector2 lPosition = new Vector2((float)x * lnTileX, (float)y * lnTileY);
+                        Vector2 lPosition = new Vector2(x * lnTileX, y * lnTileY);
                         lPosition.X *= lrXScale;
                         lPosition.Y *= lrYScale;
                         lPosition.X -= lScrollX;

@@ -257,7 +257,7 @@ namespace XNACommon
             return outangle;
         }
 
-            /// <summary>
+        /// <summary>
         /// Centres a model around the origin: moves its root bone by minus the centre of its meshes' merged bounding spheres.
         /// </summary>
         /// <param name="lModel">The model to centre.</param>
