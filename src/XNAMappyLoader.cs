@@ -106,7 +106,6 @@ namespace XNACommon
                 }
                 mFileStream.BaseStream.Seek(lnNextChunk, SeekOrigin.Begin);
             }
-            mFileStream.Close();
             mbInitialised = true;
 		}
 
